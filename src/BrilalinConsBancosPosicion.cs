@@ -69,7 +69,7 @@ namespace DrabeRia
     }
     #endregion
 
-    #region Lsitas de Selección
+    #region Listas de Selección
     public class TmspListaDeSeleccionBancos : TmspListaDeSeleccion
     {
         public TmspListaDeSeleccionBancos()
