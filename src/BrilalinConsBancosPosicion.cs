@@ -100,8 +100,7 @@ namespace DrabeRia
 
         protected override void GuardarSerializado(ImspConsulta AConsulta)
         {
-            TmspConsBancosPosicion lConBancosPosicion = AConsulta as TmspConsBancosPosicion;
-            FPersValorSerializado.Guardar(lConBancosPosicion);
+            FPersValorSerializado.Guardar(AConsulta as TmspConsBancosPosicion);
         }
 
         public override void ObtenerDatos(ImspConsulta AConsBancosPosicion)
